@@ -1,0 +1,15 @@
+namespace Launcher.Exceptions;
+
+[Serializable]
+public class DiskSpaceNotEnoughException : Exception
+{
+  public string TargetPath { get; }
+
+  /// <summary>
+  /// Only the path is stored; Message stays the base default text.
+  /// </summary>
+  public DiskSpaceNotEnoughException(string targetPath)
+  {
+    TargetPath = targetPath;
+  }
+}
