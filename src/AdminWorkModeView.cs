@@ -13,7 +13,11 @@ namespace Launcher
 
             if (string.Equals(arguments.WorkMode, "install", StringComparison.OrdinalIgnoreCase))
             {
+                // The CDN address that a relative download_from is joined to comes from the
+                // publisher client, and the install state from a refresh after the manifest.
+                await Publisher.PublisherClient.InitializeAsync();
                 await Manifests.ManifestClient.RefreshAsync();
+                await Setup.SetupController.Instance.RefreshAsync();
 
                 var installPath = arguments.InstallPath;
 
@@ -37,7 +41,8 @@ namespace Launcher
 
                     try
                     {
-                        await Setup.SetupController.Instance.InstallClientAsync(false);
+                        // The parent has already checked the path, or the user has accepted it.
+                        await Setup.SetupController.Instance.InstallClientAsync(true);
                     }
                     catch (Exception exception)
                     {

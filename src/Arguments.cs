@@ -46,7 +46,7 @@ namespace Launcher
 
                         if (!string.IsNullOrEmpty(value))
                         {
-                            yield return VariableNameToArgumentName(field.Name) + "=\"" + value + "\"";
+                            yield return VariableNameToArgumentName(field.Name) + "=" + value;
                         }
                     }
                 }

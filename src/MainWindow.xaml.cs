@@ -46,6 +46,8 @@ namespace Launcher
             }
         }
 
+        public IEnumerable<FamilySitesDesc> FamilySites => FamilySitesTable.Instance.Values;
+
         public Visibility DevModeVisibility
         {
             get
@@ -131,7 +133,7 @@ namespace Launcher
             // progress and asks the user before closing.
             switch (SetupController.Instance.SetupStatus)
             {
-                case SetupStatus.NoInstalled:
+                case SetupStatus.NotInstalled:
                 case SetupStatus.Complete:
                 case SetupStatus.UpdateAvailable:
                 case SetupStatus.UpdateAvailableYetAlreadyLatest:
@@ -174,7 +176,7 @@ namespace Launcher
 
             switch (SetupController.Instance.SetupStatus)
             {
-                case SetupStatus.NoInstalled:
+                case SetupStatus.NotInstalled:
                     Q5Log.Write(LogType.Info, "PC Client Installing...");
                     await DoInstall();
                     break;
@@ -500,13 +502,13 @@ namespace Launcher
             if (ManifestClient.Manifest != null && ManifestClient.Manifest.Launcher != null && ManifestClient.Manifest.Launcher.Version > version)
             {
                 Q5Log.Write(LogType.Info, "Launcher Update Status is New Update exists.");
-                TaskDialogUtils.AskUpdateTaskDialog.ShowDialog(postActionButtonAction: _ =>
+                TaskDialogUtils.AskUpdateTaskDialog.ShowDialog(yesResult: _ =>
                 {
                     new LauncherUpdateDownloadWindow()
                     {
                         Owner = this
                     }.ShowDialog();
-                }, postCancelButtonAction: NoResult);
+                }, noResult: NoResult);
                 return;
             }
 

@@ -11,9 +11,9 @@ public partial class SplashWindow
     /// </summary>
     public string LogoImage => LocalizationTable.GetLanguage() switch
     {
-        Language.Korean => "pack://application:,,,/Launcher;component/Resources/Bi.png",
-        Language.TraditionalChinese => "pack://application:,,,/Launcher;component/Resources/Bi_tw.png",
-        Language.Japanese => "pack://application:,,,/Launcher;component/Resources/Bi_jp.png",
+        Tables.Language.Korean => "pack://application:,,,/Launcher;component/Resources/Bi.png",
+        Tables.Language.TraditionalChinese => "pack://application:,,,/Launcher;component/Resources/Bi_tw.png",
+        Tables.Language.Japanese => "pack://application:,,,/Launcher;component/Resources/Bi_jp.png",
         _ => "pack://application:,,,/Launcher;component/Resources/Bi_en.png"
     };
 

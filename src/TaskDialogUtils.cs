@@ -42,7 +42,7 @@ public class TaskDialogUtils {
 	public static TaskDialogUtils AskUpdateTaskDialog =>
 		GetTaskDialog("AskUpdate").Initialize("#Message_Question_Update_Instruction", "#Message_Question_Update_Content", TaskDialogCommonButtonFlags.Yes | TaskDialogCommonButtonFlags.No, TaskDialog.IconInformation);
 
-	public static TaskDialogUtils GetTaskDialog(string name) {
+	public static TaskDialogUtils GetTaskDialog(string? name = null) {
 		// A null name gives a fresh instance that is not cached, and Freeze has no effect on it.
 		if(name == null)
 			return new TaskDialogUtils(null);

@@ -28,11 +28,11 @@ public class UninstallView
         }
         // With no installed client, only launcher-uninstall mode continues; otherwise the user is
         // told and the exit code is 0, not an error.
-        if (SetupController.Instance.SetupStatus == SetupStatus.Unknown && !arguments.LauncherUninstall)
+        if (SetupController.Instance.SetupStatus == SetupStatus.NotInstalled && !arguments.LauncherUninstall)
         {
             Q5Log.Write(LogType.Info, "PC Client is not installed and Launcher Uninstall Mode is disabled.");
 
-            TaskDialogUtils.GetTaskDialog().Initialize("#Message_Game_Is_Not_Installed_Instruction", "#Message_Game_Is_Not_Installed_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, arguments.Silent, arguments.ForceYes);
+            TaskDialogUtils.GetTaskDialog().Initialize("#Message_Game_Is_Not_Installed_Instruction", "#Message_Game_Is_Not_Installed_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
             return 0;
         }
         Q5Log.Write(LogType.Info, "PC Client Uninstalling admission to User.");
@@ -50,7 +50,7 @@ public class UninstallView
                 {
                     Q5Log.Write(LogType.Info, "PC Client Uninstalled.");
 
-                    TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Complete_Instruction", "#Message_Uninstall_Complete_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, arguments.Silent, arguments.ForceYes);
+                    TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Complete_Instruction", "#Message_Uninstall_Complete_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
                 }
             }
             catch (Exception ex)
@@ -60,7 +60,7 @@ public class UninstallView
                 // The crash report is sent before the failure dialog, so an unattended run that
                 // skips the dialog still reports it.
                 CrashReporter.CrashReporter.SendException(ex);
-                TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Failed_Instruction", LocalizationTable.Instance.GetFormat("#Message_Uninstall_Failed_Content", ex.ToString()), TaskDialogCommonButtonFlags.OK, TaskDialog.IconError).Silent().ShowDialog(null, null, null, null, null, null, null, arguments.Silent, arguments.ForceYes);
+                TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Failed_Instruction", LocalizationTable.Instance.GetFormat("#Message_Uninstall_Failed_Content", ex.ToString()), TaskDialogCommonButtonFlags.OK, TaskDialog.IconError).Silent().ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
                 return -2;
             }
 
@@ -69,7 +69,7 @@ public class UninstallView
         {
             Q5Log.Write(LogType.Info, "PC Client Uninstalling is canceled.");
 
-            TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Canceled_Instruction", "#Message_Uninstall_Canceled_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, arguments.Silent, arguments.ForceYes);
+            TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Canceled_Instruction", "#Message_Uninstall_Canceled_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
 
             await Task.CompletedTask;
             return -1;
@@ -84,7 +84,7 @@ public class UninstallView
     {
         // Repeated here because the status may have changed while the confirmation dialog was
         // open.
-        if (SetupController.Instance.SetupStatus == SetupStatus.Unknown && !arguments.LauncherUninstall)
+        if (SetupController.Instance.SetupStatus == SetupStatus.NotInstalled && !arguments.LauncherUninstall)
         {
             Q5Log.Write(LogType.Info, "PC Client is not installed and Launcher Uninstall Mode is disabled.");
 
@@ -111,13 +111,13 @@ public class UninstallView
             {
                 Q5Log.Write(LogType.Info, "PC Client Uninstalling is waiting to admission Yes or No for aborting.");
 
-                var result = TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Abort_Process_Running_Instruction", "#Message_Uninstall_Abort_Process_Running_Content", TaskDialogCommonButtonFlags.Yes | TaskDialogCommonButtonFlags.No).Silent().ShowDialog(null, null, null, null, null, null, null, arguments.Silent, arguments.ForceYes);
+                var result = TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Abort_Process_Running_Instruction", "#Message_Uninstall_Abort_Process_Running_Content", TaskDialogCommonButtonFlags.Yes | TaskDialogCommonButtonFlags.No).Silent().ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
 
                 if (result != TaskDialogResult.Yes)
                 {
                     Q5Log.Write(LogType.Info, "PC Client Uninstalling is canceled.");
 
-                    TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Canceled_Instruction", "#Message_Uninstall_Canceled_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, arguments.Silent, arguments.ForceYes);
+                    TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Canceled_Instruction", "#Message_Uninstall_Canceled_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
 
                     return false;
                 }
@@ -128,7 +128,7 @@ public class UninstallView
 
                 // This dialog is not marked Silent, so in an unattended run it is still shown and
                 // waits for OK.
-                _ = TaskDialogUtils.GetTaskDialog().Initialize("#Message_Launcher_Uninstall_Abort_Process_Running_Instruction", "#Message_Launcher_Uninstall_Abort_Process_Running_Content", TaskDialogCommonButtonFlags.OK).ShowDialog(null, null, null, null, null, null, null, arguments.Silent, arguments.ForceYes);
+                _ = TaskDialogUtils.GetTaskDialog().Initialize("#Message_Launcher_Uninstall_Abort_Process_Running_Instruction", "#Message_Launcher_Uninstall_Abort_Process_Running_Content", TaskDialogCommonButtonFlags.OK).ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
             }
 
             Utils.ProcessUtils.KillProcesses(moonlightProcesses, Utils.ProcessUtils.MoonlightSculptorProcessNames, Utils.ProcessUtils.MoonlightSculptorProcessSelector);

@@ -9,6 +9,7 @@ public static class AssemblyInfo
   public static string VersionString => Version.ToString(3);
   public static DateTime BuiltDate { get; }
   public static string TargetBranch { get; }
+  public static bool IsJapanBuild { get; }
 
   static AssemblyInfo()
   {
@@ -26,5 +27,7 @@ public static class AssemblyInfo
       BuiltDate = DateTime.MinValue;
 
     TargetBranch = metadatas.FirstOrDefault(metadata => metadata?.Key == "TargetBranch")?.Value ?? string.Empty;
+
+    IsJapanBuild = bool.TryParse(metadatas.FirstOrDefault(metadata => metadata?.Key == "IsJapanBuild")?.Value, out var isJapanBuild) && isJapanBuild;
   }
 }

@@ -54,7 +54,7 @@ public class VersionsManifest
   {
     var launcherVersion = AssemblyInfo.Version;
     var deviceUniqueIdentifier = SecurityUtils.GetDeviceUniqueIdentifier();
-    return $"https://api.game-portal.example/api/client/v1/appInfo/version?appVer={launcherVersion.Major}.{launcherVersion.Minor}.{launcherVersion.Build}&platform=launcher&deviceId={deviceUniqueIdentifier}";
+    return $"{Environment.GetEnvironmentVariable("LAUNCHER_API_ADDRESS") ?? "https://api.game-portal.example"}/api/client/v1/appInfo/version?appVer={launcherVersion.Major}.{launcherVersion.Minor}.{launcherVersion.Build}&platform=launcher&deviceId={deviceUniqueIdentifier}";
   }
 
   /// <summary>

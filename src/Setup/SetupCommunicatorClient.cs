@@ -50,10 +50,10 @@ namespace Launcher.Setup
             {
                 using (var bw = new BinaryWriter(ms, Encoding.UTF8, true))
                 {
-                    // Type 1, then the assembly full name, the short type name and the message.
+                    // Type 1, then the assembly full name, the full type name and the message.
                     bw.Write(1);
                     bw.Write(ex.GetType().Assembly.FullName!);
-                    bw.Write(ex.GetType().Name);
+                    bw.Write(ex.GetType().FullName!);
                     bw.Write(ex.Message);
                     bw.Flush();
                 }

@@ -63,7 +63,7 @@ namespace Launcher.Setup
                             throw new InvalidDataException();
                         }
 
-                        return Activator.CreateInstance(AssemblyName, Name);
+                        return Activator.CreateInstance(AssemblyName, Name)?.Unwrap();
                     }
                     throw new InvalidDataException();
                 }

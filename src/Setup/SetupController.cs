@@ -104,7 +104,7 @@ namespace Launcher.Setup {
 
         public void Refresh() {
             UninstallInfo = UninstallInfo.GetInstallerInfo();
-            SetupStatus = UninstallInfo.IsNotInstalled ? SetupStatus.NotInstalled : SetupStatus.Installed;
+            SetupStatus = UninstallInfo.IsNotInstalled ? SetupStatus.NotInstalled : SetupStatus.Complete;
 
             VersionsManifest versionsManifest = ManifestClient.Manifest;
             if (!UninstallInfo.IsNotInstalled && versionsManifest != null && versionsManifest.Windows.Version > _uninstallInfo.Version) {

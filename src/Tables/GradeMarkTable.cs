@@ -15,7 +15,7 @@ namespace Launcher.Tables
             PublisherClient.InitializeDone += delegate { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(GradeMarkImages))); };
         }
 
-        protected override (string isoCountryCode, GradeMarkDesc desc) ReadLine(string[] line)
+        protected override (string, GradeMarkDesc) ReadLine(string[] line)
         {
             var desc = new GradeMarkDesc
             {
@@ -39,7 +39,7 @@ namespace Launcher.Tables
                 var clientStatus = PublisherClient.Status;
                 
                 // Checked each time the sequence is enumerated.
-                if (clientStatus == PublisherClient.StatusEnum.NotInitialized) yield break;
+                if (clientStatus == ClientInitializeStatus.NotInitialized) yield break;
                 
                 var countryCode = PublisherClient.GeoCountryCode.ToLower();
 

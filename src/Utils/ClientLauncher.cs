@@ -111,6 +111,8 @@ namespace Launcher.Utils
 
         public void Initialize()
         {
+            NoUncheater = Launcher.Arguments.Instance.NoUncheater;
+            NoLimitInstanceCount = Launcher.Arguments.Instance.NoLimitInstanceCount;
         }
 
         public async Task LaunchAsync()
@@ -124,7 +126,7 @@ namespace Launcher.Utils
                     .SetCandidateFilename(alpha)
                     .SetShellExecute(true)
                     .SetVerbRunAs(true)
-                    .SetUncheaterLoader(true)
+                    .SetUncheaterLoader(!NoUncheater)
                     .SetVerifyTrust(true)
                     .Start();
             // Task.Yield hands control back between checks. The method finishes only once the

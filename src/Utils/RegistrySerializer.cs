@@ -9,7 +9,8 @@ using Microsoft.Win32;
 namespace Launcher.Utils
 {
 	/// <summary>
-	/// Marks public fields that RegistrySerializer writes. DefaultValue is only stored here.
+	/// Marks public fields that RegistrySerializer writes and reads. DefaultValue stands in for a
+	/// missing value when reading.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Field)]
 	public class RegistryValueAttribute : Attribute
@@ -46,6 +47,33 @@ namespace Launcher.Utils
 
 				targetKey.SetValue(field.Name, value);
 			}
+		}
+
+		/// <summary>
+		/// Reads each marked public field from the value named after it, the reverse of Serialize:
+		/// a missing value takes DefaultValue, an int becomes a bool for a bool field and a
+		/// yyyyMMdd string becomes a DateTime.
+		/// </summary>
+		public static T Deserialize<T>(RegistryKey sourceKey) where T : new()
+		{
+			object data = new T();
+			foreach (FieldInfo field in typeof(T).GetFields())
+			{
+				RegistryValueAttribute? attribute = field.GetCustomAttribute<RegistryValueAttribute>();
+				if (attribute == null)
+					continue;
+
+				object value = sourceKey.GetValue(field.Name) ?? attribute.DefaultValue;
+
+				field.SetValue(data, value switch
+				{
+					int number when field.FieldType == typeof(bool) => number != 0,
+					string text when field.FieldType == typeof(DateTime) => ConvertDateTime(text),
+					_ => value
+				});
+			}
+
+			return (T)data;
 		}
 
 		private static readonly Regex RegistryDateTime = new("([0-9][0-9][0-9][0-9])([0-1][0-9])([0-3][0-9])");

@@ -36,7 +36,7 @@ namespace Launcher.Utils
 		/// </summary>
 		public static string GetDeviceUniqueIdentifier()
 		{
-			using RegistryKey? rkDeviceUniqueIdentifier = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\SQMClient", false);
+			using RegistryKey? rkDeviceUniqueIdentifier = Registry.LocalMachine?.OpenSubKey(@"Software\Microsoft\SQMClient", false);
 			if (rkDeviceUniqueIdentifier == null)
 				return String.Empty;
 			

@@ -26,7 +26,7 @@ namespace Launcher.Publisher.Brarolia
 
         public async Task<T> RequestAsync()
         {
-            string apiUrl = "https://api.gamepublisher.example" + EndPoint;
+            string apiUrl = (Environment.GetEnvironmentVariable("LAUNCHER_API_ADDRESS") ?? "https://api.gamepublisher.example") + EndPoint;
             // With no parameters the URL stays bare, without a trailing '?'.
             if (_parameters.Count > 0)
             {

@@ -1,0 +1,9 @@
+namespace Launcher.Diagnostics;
+
+public enum LogType
+{
+  Info,
+  Warning,
+  Error,
+  Fatal
+}

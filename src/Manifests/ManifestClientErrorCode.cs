@@ -1,0 +1,9 @@
+namespace Launcher.Manifests;
+
+public enum ManifestClientErrorCode
+{
+  NoError,
+  InvalidManifest,
+  ManifestNotFound,
+  UnknownError
+}

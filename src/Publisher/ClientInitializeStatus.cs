@@ -1,0 +1,8 @@
+namespace Launcher.Publisher
+{
+    public enum ClientInitializeStatus
+    {
+        NotInitialized,
+        Initialized
+    }
+}
