@@ -48,6 +48,10 @@ namespace Launcher
 
         public IEnumerable<FamilySitesDesc> FamilySites => FamilySitesTable.Instance.Values;
 
+        public GradeMarkTable GradeMark => GradeMarkTable.Instance;
+
+        public SetupController Setup => SetupController.Instance;
+
         public Visibility DevModeVisibility
         {
             get
@@ -66,6 +70,34 @@ namespace Launcher
             _updateCheckingPeriodTimer = new System.Windows.Threading.DispatcherTimer(BuildConstant.UpdateCheckingPeriodTimerTicks, System.Windows.Threading.DispatcherPriority.Normal, UpdateCheckingPeriodTimer_Tick, Dispatcher);
 
             _ipcServer = new InterProcessCommunicationServer();
+
+            UpdateActionButtonContent();
+            SetupController.Instance.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(SetupController.SetupStatus))
+                {
+                    _ = Dispatcher.BeginInvoke(UpdateActionButtonContent);
+                }
+            };
+        }
+
+        private void UpdateActionButtonContent()
+        {
+            switch (SetupController.Instance.SetupStatus)
+            {
+                case SetupStatus.NotInstalled:
+                    ActionButton.Content = LocalizationTable.Instance.Get("#Action_Install");
+                    break;
+                case SetupStatus.UpdateAvailable:
+                    ActionButton.Content = LocalizationTable.Instance.Get("#Action_Update");
+                    break;
+                case SetupStatus.Complete:
+                    ActionButton.Content = LocalizationTable.Instance.Get("#Action_Play");
+                    break;
+                default:
+                    ActionButton.Content = null;
+                    break;
+            }
         }
 
         protected override async void OnContentRendered(EventArgs e)

@@ -5,6 +5,10 @@ public class DiskSpaceNotEnoughException : Exception
 {
   public string TargetPath { get; }
 
+  public DiskSpaceNotEnoughException()
+  {
+  }
+
   /// <summary>
   /// Only the path is stored; Message stays the base default text.
   /// </summary>

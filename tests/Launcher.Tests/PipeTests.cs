@@ -20,6 +20,9 @@ public class PipeTests
         client.ThrowException(new SetupFailedException());
         Assert.IsType<SetupFailedException>(await server.ReadAsync());
 
+        client.ThrowException(new DiskSpaceNotEnoughException("C:\\Games"));
+        Assert.IsType<DiskSpaceNotEnoughException>(await server.ReadAsync());
+
         client.Dispose();
         Assert.Null(await server.ReadAsync());
     }
