@@ -12,9 +12,9 @@ namespace Launcher
         {
             try
             {
-                if (Directory.Exists("Downloading"))
+                if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloading")))
                 {
-                    Directory.Delete("Downloading", true);
+                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloading"), true);
 
                     Diagnostics.Q5Log.Write(Diagnostics.LogType.Info, "Recent Launcher Update file is deleted");
                 }

@@ -85,7 +85,7 @@ namespace Launcher
                         value = value[1..^1];
                     }
 
-                    if (fields.TryGetValue(name, out var field))
+                    if (fields.TryGetValue(name, out var field) && field.FieldType == typeof(string))
                     {
                         field.SetValue(this, value);
                     }
@@ -97,7 +97,7 @@ namespace Launcher
                 // Turn on specified flag
                 else
                 {
-                    if (fields.TryGetValue(arg.ToLower(), out var field))
+                    if (fields.TryGetValue(arg.ToLower(), out var field) && field.FieldType == typeof(bool))
                     {
                         field.SetValue(this, true);
                     }

@@ -271,6 +271,10 @@ namespace Launcher
                         TaskDialogCommonButtonFlags.OK,
                         TaskDialog.IconError).ShowDialog(this);
                 }
+                catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == NativeMethods.ERROR_CANCELLED)
+                {
+                    // The user declined the elevation prompt of the install helper.
+                }
             }
             finally
             {
@@ -326,6 +330,10 @@ namespace Launcher
                         TaskDialogCommonButtonFlags.OK,
                         TaskDialog.IconError).ShowDialog(this);
                 }
+                catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == NativeMethods.ERROR_CANCELLED)
+                {
+                    // The user declined the elevation prompt of the install helper.
+                }
             }
             finally
             {
@@ -336,7 +344,8 @@ namespace Launcher
         /// <summary>
         /// The launcher hides during launch unless it is set to stay open, and closes after a
         /// successful launch. A launch cancelled by the user (ERROR_CANCELLED) restores the window.
-        /// On any other Win32 failure, the user may choose OK to reinstall the client.
+        /// On any other Win32 failure the window is shown again, and the user may choose OK to
+        /// reinstall the client.
         /// </summary>
         private async Task DoLaunchGame()
         {
@@ -370,13 +379,13 @@ namespace Launcher
                         "#Message_Launcher_Damage_Detect_Process_Content",
                         TaskDialogCommonButtonFlags.OK | TaskDialogCommonButtonFlags.Cancel,
                         TaskDialog.IconError).ShowDialogAsync();
+                Show();
                 if (result == TaskDialogResult.OK)
                 {
-                    Show();
                     splashWindow.Close();
                     // Cleared so the final Close below does not close the splash a second time.
                     splashWindow = null;
-                    await SetupController.Instance.InstallClientAsync(false);
+                    await DoInstall();
                 }
             }
 

@@ -162,28 +162,31 @@ public class TaskDialogUtils {
 		// Show blocks until the user answers, and the callback runs before _isShown is cleared.
 		TaskDialogResult result = _taskDialog.Show(owner);
 
-		switch(result.Button) {
-		case ResultOk:
-			okResult?.Invoke(this);
-			break;
-		case ResultCancel:
-			cancelResult?.Invoke(this);
-			break;
-		case ResultYes:
-			yesResult?.Invoke(this);
-			break;
-		case ResultNo:
-			noResult?.Invoke(this);
-			break;
-		case ResultRetry:
-			retryResult?.Invoke(this);
-			break;
-		case ResultClose:
-			closeResult?.Invoke(this);
-			break;
+		try {
+			switch(result.Button) {
+			case ResultOk:
+				okResult?.Invoke(this);
+				break;
+			case ResultCancel:
+				cancelResult?.Invoke(this);
+				break;
+			case ResultYes:
+				yesResult?.Invoke(this);
+				break;
+			case ResultNo:
+				noResult?.Invoke(this);
+				break;
+			case ResultRetry:
+				retryResult?.Invoke(this);
+				break;
+			case ResultClose:
+				closeResult?.Invoke(this);
+				break;
+			}
+		} finally {
+			_isShown = false;
 		}
 
-		_isShown = false;
 		return result.Button;
 	}
 
@@ -226,10 +229,13 @@ public class TaskDialogUtils {
 			_ => null
 		};
 
-		if(callback != null)
-			await callback(this);
+		try {
+			if(callback != null)
+				await callback(this);
+		} finally {
+			_isShown = false;
+		}
 
-		_isShown = false;
 		return result.Button;
 	}
 

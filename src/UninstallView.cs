@@ -15,6 +15,11 @@ using Launcher.Tables;
 /// </summary>
 public class UninstallView
 {
+    /// <summary>
+    /// Set when the user declines closing the running game, which ends the uninstall as cancelled.
+    /// </summary>
+    private bool _canceled;
+
     public async Task<int> ViewAsync(Arguments arguments)
     {
         // Status is only refreshed when still Unknown, so an already-known status skips the
@@ -44,8 +49,8 @@ public class UninstallView
             try
             {
                 // A false result, from the running-process prompt being declined or
-                // RemoveClientAsync returning false, shows no completion dialog and still returns
-                // 0.
+                // RemoveClientAsync returning false, shows no completion dialog; it returns -1 when
+                // the prompt was declined and 0 otherwise.
                 if (await DeleteClientFiles(arguments))
                 {
                     Q5Log.Write(LogType.Info, "PC Client Uninstalled.");
@@ -64,7 +69,7 @@ public class UninstallView
                 return -2;
             }
 
-            return 0;
+            return _canceled ? -1 : 0;
         }, noResult: async (_) =>
         {
             Q5Log.Write(LogType.Info, "PC Client Uninstalling is canceled.");
@@ -119,6 +124,8 @@ public class UninstallView
 
                     TaskDialogUtils.GetTaskDialog().Initialize("#Message_Uninstall_Canceled_Instruction", "#Message_Uninstall_Canceled_Content", TaskDialogCommonButtonFlags.OK).Silent().ShowDialog(null, null, null, null, null, null, null, silent: arguments.Silent, forceYes: arguments.ForceYes);
 
+                    moonlightProcesses.ForEach(process => process.Dispose());
+                    _canceled = true;
                     return false;
                 }
             }
@@ -142,6 +149,8 @@ public class UninstallView
             {
                 await Task.Yield();
             }
+
+            moonlightProcesses.ForEach(process => process.Dispose());
         }
 
         return await SetupController.Instance.RemoveClientAsync(arguments.LauncherUninstall);
