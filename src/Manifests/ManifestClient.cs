@@ -28,7 +28,7 @@ public class ManifestClientResult
     {
       InvalidDataContractException => ManifestClientErrorCode.InvalidManifest,
       WebException => ManifestClientErrorCode.ManifestNotFound,
-      InvalidOperationException => ManifestClientErrorCode.NoError,
+      InvalidOperationException => ManifestClientErrorCode.UnknownError,
       _ => ManifestClientErrorCode.UnknownError,
     };
   }

@@ -112,6 +112,7 @@ public class Screen
         NativeInterop.SystemParametersInfo(NativeInterop.SPI_GETWORKAREA, 0, ref r, 0);
 
         _workingArea = new Rectangle(r.left, r.top, r.right - r.left, r.bottom - r.top);
+        return _workingArea;
       }
 
       var info = new NativeInterop.MONITORINFOEX

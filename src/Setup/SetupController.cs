@@ -129,7 +129,7 @@ namespace Launcher.Setup {
                 await InternalInstallClientAsync();
             } else {
                 using SetupCommunicatorServer commServer = new();
-                Process adminProcess = new ProcessExecutor(Environment.ProcessPath!, new Arguments {
+                using Process adminProcess = new ProcessExecutor(Environment.ProcessPath!, new Arguments {
                     AdminWorkMode = true,
                     WorkMode = "install",
                     InstallPath = SetupLocation
@@ -307,7 +307,7 @@ namespace Launcher.Setup {
             int totalEntryCount = archive.Entries.Count, copiedEntryCount = 0;
             foreach (ZipArchiveEntry entry in archive.Entries) {
                 try {
-                    if (entry.Length == 0) {
+                    if (entry.Name.Length == 0) {
                         copiedEntryCount++;
                         continue;
                     }

@@ -109,6 +109,17 @@ public sealed class PublisherTests : IDisposable
     }
 
     [Fact]
+    public async Task UpdateCheckAgainstAnAddressWithoutItsSchemeIsAnError()
+    {
+        Environment.SetEnvironmentVariable("LAUNCHER_API_ADDRESS", "localhost");
+
+        var result = await ManifestClient.RefreshAsync();
+
+        Assert.Equal(ManifestClientErrorCode.UnknownError, result.ErrorCode);
+        Assert.IsType<InvalidOperationException>(result.RelatedException);
+    }
+
+    [Fact]
     public async Task PackageArrivesWholeAndProgressReachesItsLength()
     {
         var package = RandomNumberGenerator.GetBytes(300_000);
