@@ -129,9 +129,9 @@ namespace Launcher.Utils
                     .SetUncheaterLoader(!NoUncheater)
                     .SetVerifyTrust(true)
                     .Start();
-            // Task.Yield hands control back between checks. The method finishes only once the
-            // process or a descendant shows an enabled, visible main window.
-            while (!IsWindowShown(launchProcess))
+            // Task.Yield hands control back between checks. The method finishes once the process
+            // or a descendant shows an enabled, visible main window, or once the process has exited.
+            while (!launchProcess.HasExited && !IsWindowShown(launchProcess))
                 await Task.Yield();
         }
 

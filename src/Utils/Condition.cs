@@ -163,31 +163,33 @@ public static class Condition {
 		Stack<ConditionNode> operands = new();
 
 		while(tokens.TryDequeue(out Token token) && token.TokenType != TokenType.EOF) {
-			if(token.TokenType == TokenType.Identifier) {
-				var node = new ConstantConditionNode(token.TokenString);
+			// A bracket group is an operand like an identifier, so the operators before it are
+			// applied as soon as it is read.
+			if(token.TokenType is TokenType.Identifier or TokenType.LeftBracket) {
+				ConditionNode node = token.TokenType == TokenType.Identifier ? new ConstantConditionNode(token.TokenString) : BuildConditionNode(tokens);
 
 				// 만약 아직 대기 중인 연산자가 없다면 현재 피연산자는 후피연산자로 고려합니다.
-				if(!operators.TryPop(out Token operatorToken)) {
-					operands.Push(node);
-					continue;
+				// Pending ! signs are applied first, then the + or , before them.
+				while(operators.TryPop(out Token operatorToken)) {
+					// 만약 연산자가 괄호가 아닌 경우, 해당 연산자에 맞는 node를 생성합니다.
+					switch(operatorToken.TokenType) {
+					case TokenType.Plus or TokenType.Comma:
+						// A leading + or , as in "+a", has no left operand.
+						if(!operands.TryPop(out ConditionNode operandNode))
+							throw new ArgumentException("Operator AND or OR has not operand.");
+						if(operatorToken.TokenType == TokenType.Plus)
+							node = new AndConditionNode(operandNode, node);
+						else if(operatorToken.TokenType == TokenType.Comma)
+							node = new OrConditionNode(operandNode, node);
+						break;
+					case TokenType.Exclamation:
+						// ! binds only to this operand, so "!a+b" gives (NOT a) AND b.
+						node = new NotConditionNode(node);
+						break;
+					}
 				}
 
-				// 만약 연산자가 괄호가 아닌 경우, 해당 연산자에 맞는 node를 생성해 operands에 push합니다.
-				switch(operatorToken.TokenType) {
-				case TokenType.Plus or TokenType.Comma:
-					// A leading + or , as in "+a", has no left operand.
-					if(!operands.TryPop(out ConditionNode operandNode))
-						throw new ArgumentException("Operator AND or OR has not operand.");
-					if(operatorToken.TokenType == TokenType.Plus)
-						operands.Push(new AndConditionNode(operandNode, node));
-					else if(operatorToken.TokenType == TokenType.Comma)
-						operands.Push(new OrConditionNode(operandNode, node));
-					break;
-				case TokenType.Exclamation:
-					// ! binds only to this identifier, so "!a+b" gives (NOT a) AND b.
-					operands.Push(new NotConditionNode(node));
-					break;
-				}
+				operands.Push(node);
 			} else {
 				// Ends a nested level and consumes the ')' so the caller continues after it. At
 				// the top level, a stray ')' ends parsing and the remaining tokens are ignored.
@@ -198,18 +200,13 @@ public static class Condition {
 				case TokenType.Plus or TokenType.Comma or TokenType.Exclamation:
 					operators.Push(token);
 					break;
-				case TokenType.LeftBracket:
-					// The bracket result is pushed without popping pending operators. Those
-					// operators are applied in the final loop below.
-					operands.Push(BuildConditionNode(tokens));
-					break;
 				}
 			}
 		}
 
-		// Pending operators, such as ones placed before a bracket or stacked ! signs, are applied
-		// from the last one pushed. A trailing binary operator, as in "a+", finds only one
-		// operand, and Pop throws InvalidOperationException.
+		// Only trailing operators are still pending here, applied from the last one pushed. A
+		// trailing binary operator, as in "a+", finds only one operand, and Pop throws
+		// InvalidOperationException.
 		while(operators.Count > 0) {
 			var operandNode1 = operands.Pop();
 			var tokenOper = operators.Pop();

@@ -34,7 +34,7 @@ namespace Launcher.Utils
 		{
 			if (string.IsNullOrEmpty(filename))
 			{
-				filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.FriendlyName);
+				filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.FriendlyName + ".exe");
 			}
 
 			this._filename = filename;

@@ -83,7 +83,10 @@ namespace Launcher.Utils
 			var processHandle = NativeInterop.OpenProcess(NativeInterop.ProcessAccessFlags.QueryLimitedInformation, false, process.Id);
 
 			if (!NativeInterop.QueryFullProcessImageName(processHandle, 0, fileNameBuilder, ref maxPath))
+			{
+				NativeInterop.CloseHandle(processHandle);
 				return String.Empty;
+			}
 
 			NativeInterop.CloseHandle(processHandle);
 
@@ -91,12 +94,14 @@ namespace Launcher.Utils
 		}
 
 		/// <summary>
-		/// Clears the buffer first. Any exception from the selector, such as access denied or an
-		/// exited process, silently skips that process.
+		/// Clears the buffer first, disposing what it held. Any exception from the selector, such as
+		/// access denied or an exited process, silently skips that process.
 		/// </summary>
 		public static void GetProcesses(ICollection<Process> processesBuffer, string[] processName, Func<Process, bool> selector)
 		{
 			Q5Log.Write(LogType.Info, "Getting DarkGamer PC Client and Launcher Process list.");
+			foreach (var process in processesBuffer)
+				process.Dispose();
 			processesBuffer.Clear();
 
 			foreach (var process in processName.Select(Process.GetProcessesByName).SelectMany(p => p))
@@ -135,6 +140,10 @@ namespace Launcher.Utils
 					{
 						Q5Log.WriteFormat(LogType.Warning, "Kill: 해당 프로세스가 없음.");
 					}
+					catch (System.ComponentModel.Win32Exception)
+					{
+						Q5Log.WriteFormat(LogType.Warning, "Kill: 해당 프로세스를 종료할 수 없음: {0}({1})", process.ProcessName, process.Id);
+					}
 				}
 
 				// wait exit all process
@@ -165,8 +174,9 @@ namespace Launcher.Utils
 		}
 
 		/// <summary>
-		/// Each pass reads one line from each redirected stream until the process exits. ReadLine
-		/// blocks, so a silent stream stalls the loop. Empty lines are not forwarded.
+		/// Standard error is read to its end on its own task, so a child that fills it while standard
+		/// output stays silent is not stalled. Each pass reads one line of standard output until the
+		/// process exits, then the lines left in it are read. Empty lines are not forwarded.
 		/// </summary>
 		public static int WaitForQuit(this Process process, Action<string>? stdOutCallback = null, Action<string>? stdErrCallback = null)
 		{
@@ -182,18 +192,26 @@ namespace Launcher.Utils
 			if (process.StartInfo.RedirectStandardError)
 				stdErr = process.StandardError;
 
+			Task stdErrReading = Task.Run(() =>
+			{
+				while (stdErr?.ReadLine() is string readLineStdErr)
+					if (readLineStdErr.Length > 0 && stdErrCallback != null)
+						stdErrCallback(readLineStdErr);
+			});
+
 			while (!process.HasExited)
 			{
 				string? readLineStdOut = stdOut?.ReadLine();
 				if (!string.IsNullOrEmpty(readLineStdOut) && stdOutCallback != null)
 					stdOutCallback(readLineStdOut);
-
-				string? readLineStdErr = stdErr?.ReadLine();
-				if (!string.IsNullOrEmpty(readLineStdErr) && stdErrCallback != null)
-					stdErrCallback(readLineStdErr);
 			}
 
-			// Lines still buffered after exit are not read before the streams are disposed.
+			// Lines still buffered after exit are read before the streams are disposed.
+			while (stdOut?.ReadLine() is string readLineStdOut)
+				if (readLineStdOut.Length > 0 && stdOutCallback != null)
+					stdOutCallback(readLineStdOut);
+			stdErrReading.Wait();
+
 			stdErr?.Dispose();
 			stdOut?.Dispose();
 
@@ -217,6 +235,13 @@ namespace Launcher.Utils
 			if (process.StartInfo.RedirectStandardError)
 				stdErr = process.StandardError;
 
+			Task stdErrReading = Task.Run(() =>
+			{
+				while (stdErr?.ReadLine() is string readLineStdErr)
+					if (readLineStdErr.Length > 0 && stdErrCallback != null)
+						stdErrCallback(readLineStdErr);
+			});
+
 			await Task.Factory.StartNew(() =>
 			{
 				while (!process.HasExited)
@@ -224,12 +249,13 @@ namespace Launcher.Utils
 					string? readLineStdOut = stdOut?.ReadLine();
 					if (!string.IsNullOrEmpty(readLineStdOut) && stdOutCallback != null)
 						stdOutCallback(readLineStdOut);
-
-					string? readLineStdErr = stdErr?.ReadLine();
-					if (!string.IsNullOrEmpty(readLineStdErr) && stdErrCallback != null)
-						stdErrCallback(readLineStdErr);
 				}
+
+				while (stdOut?.ReadLine() is string readLineStdOut)
+					if (readLineStdOut.Length > 0 && stdOutCallback != null)
+						stdOutCallback(readLineStdOut);
 			});
+			await stdErrReading;
 
 			stdErr?.Dispose();
 			stdOut?.Dispose();
@@ -249,29 +275,35 @@ namespace Launcher.Utils
 				Size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Native.NativeInterop.ProcessEntry32))
 			};
 
-			if (Native.NativeInterop.Process32First(snapshot, ref processEntry32))
+			try
 			{
-				do
+				if (Native.NativeInterop.Process32First(snapshot, ref processEntry32))
 				{
-					if (processEntry32.ParentProcessId == process.Id)
+					do
 					{
-						Process? childProcess = null;
-						try
+						if (processEntry32.ParentProcessId == process.Id)
 						{
-							childProcess = Process.GetProcessById(processEntry32.ProcessId);
-						}
-						catch
-						{
-						}
+							Process? childProcess = null;
+							try
+							{
+								childProcess = Process.GetProcessById(processEntry32.ProcessId);
+							}
+							catch
+							{
+							}
 
-						if (childProcess != null)
-							yield return childProcess;
+							if (childProcess != null)
+								yield return childProcess;
+						}
 					}
+					while (Native.NativeInterop.Process32Next(snapshot, ref processEntry32));
 				}
-				while (Native.NativeInterop.Process32Next(snapshot, ref processEntry32));
 			}
-
-			Native.NativeInterop.CloseHandle(snapshot);
+			finally
+			{
+				// Runs also when the caller stops enumerating early.
+				Native.NativeInterop.CloseHandle(snapshot);
+			}
 		}
 	}
 }

@@ -52,6 +52,28 @@ public class CommandLineTests
     }
 
     [Fact]
+    public async Task WaitForQuitTakesAFullStandardErrorAndTheLastLinesBeforeExit()
+    {
+        const string script = "seq -f %040g 5000 >&2; echo done";
+        foreach (var wait in new Func<Process, Action<string>, Action<string>, Task<int>>[]
+        {
+            (process, stdOut, stdErr) => Task.Run(() => process.WaitForQuit(stdOut, stdErr)),
+            (process, stdOut, stdErr) => process.WaitForQuitAsync(stdOut, stdErr),
+        })
+        {
+            var process = new ProcessExecutor("/bin/sh", "-c", script).SetConnectStandardInputOutput(true).Start();
+            var stdOutLines = new List<string>();
+            int stdErrLines = 0;
+
+            var waiting = wait(process, stdOutLines.Add, _ => stdErrLines++);
+
+            Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal(new[] { "done" }, stdOutLines);
+            Assert.Equal(5000, stdErrLines);
+        }
+    }
+
+    [Fact]
     public void CandidateIsStartedWhenTheFileIsMissingAndNoneIsAnError()
     {
         var process = new ProcessExecutor("/no/such/Game.exe", "%s\\n", "two words", "\"quoted\"")
