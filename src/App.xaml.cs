@@ -10,11 +10,12 @@ namespace Launcher
     {
         protected override void OnStartup(StartupEventArgs e)
         {
+            string downloadingPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloading");
             try
             {
-                if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloading")))
+                if (Directory.Exists(downloadingPath))
                 {
-                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloading"), true);
+                    Directory.Delete(downloadingPath, true);
 
                     Diagnostics.Q5Log.Write(Diagnostics.LogType.Info, "Recent Launcher Update file is deleted");
                 }
