@@ -106,7 +106,7 @@ namespace Launcher
                 }
             }
 
-            Application.Current.Shutdown(0);
+            Application.Current.Shutdown(BuildConstant.ReturnCodeOk);
         }
     }
 }

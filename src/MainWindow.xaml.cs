@@ -129,7 +129,7 @@ namespace Launcher
                     TaskDialogCommonButtonFlags.OK,
                     TaskDialog.IconError).ShowDialog(this);
                 // Exit code -9 marks maintenance; as above, execution continues after Shutdown.
-                Application.Current.Shutdown(-9);
+                Application.Current.Shutdown(BuildConstant.ReturnCodeIsMaintenance);
             }
 
             Q5Log.Write(LogType.Info, "MainWindow Check for Updates");
@@ -482,7 +482,7 @@ namespace Launcher
                     "#Message_ServerClosed_Content",
                     TaskDialogCommonButtonFlags.OK,
                     TaskDialog.IconError).ShowDialog();
-                Application.Current.Shutdown(-3);
+                Application.Current.Shutdown(BuildConstant.ReturnCodeServerNotAvailable);
             }
 
             LoadingSpinner.Visibility = Visibility.Hidden;
@@ -505,7 +505,7 @@ namespace Launcher
                         "#Message_Invalid_Data_Content",
                         TaskDialogCommonButtonFlags.OK,
                         TaskDialog.IconError).ShowDialog();
-                    Application.Current.Shutdown(-4);
+                    Application.Current.Shutdown(BuildConstant.ReturnCodeManifestError);
                     return;
                 case ManifestClientErrorCode.ManifestNotFound:
                     Q5Log.WriteFormat(LogType.Error, "Client Manifest Download exception: {0}", manifestResult.RelatedException);
@@ -514,7 +514,7 @@ namespace Launcher
                         "#Message_ServerClosed_Content",
                         TaskDialogCommonButtonFlags.OK,
                         TaskDialog.IconError).ShowDialog();
-                    Application.Current.Shutdown(-4);
+                    Application.Current.Shutdown(BuildConstant.ReturnCodeManifestError);
                     return;
                 default:
                     Q5Log.WriteFormat(LogType.Error, "Client Manifest Download unknown exception: {0}", manifestResult.RelatedException);
@@ -524,7 +524,7 @@ namespace Launcher
                         LocalizationTable.Instance.GetFormat("#Message_Unknown_Error_Content", manifestResult.RelatedException),
                         TaskDialogCommonButtonFlags.OK,
                         TaskDialog.IconError).ShowDialog();
-                    Application.Current.Shutdown(-4);
+                    Application.Current.Shutdown(BuildConstant.ReturnCodeManifestError);
                     return;
                 case ManifestClientErrorCode.NoError:
                     CheckForLauncherUpdate();
@@ -563,7 +563,7 @@ namespace Launcher
                     "#Message_Question_Update_Cancel_Content",
                     TaskDialogCommonButtonFlags.OK,
                     TaskDialog.IconError).ShowDialog();
-                Application.Current.Shutdown(-1);
+                Application.Current.Shutdown(BuildConstant.ReturnCodeLauncherUpdateDecline);
             }
         }
 

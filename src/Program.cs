@@ -18,7 +18,7 @@ namespace Launcher
             if (args.Contains("--copy-device-id"))
             {
                 Clipboard.SetText(SecurityUtils.GetDeviceUniqueIdentifier());
-                return 0;
+                return BuildConstant.ReturnCodeOk;
             }
             else if (args.Contains("--admin-work-mode"))
             {
@@ -42,7 +42,7 @@ namespace Launcher
             {
                 if (!Arguments.Instance.Uninstall)
                 {
-                    return -5;
+                    return BuildConstant.ReturnCodeExistAnotherLauncherProcessButThisIsNoInstallMode;
                 }
 
                 Q5Log.Write(LogType.Info, "Launcher Uninstall Mode is disabled and Another Launcher instance is running.");
@@ -72,14 +72,14 @@ namespace Launcher
             // Launcher uninstall needs no window here and exits right away.
             if (Arguments.Instance.LauncherUninstall)
             {
-                return 0;
+                return BuildConstant.ReturnCodeOk;
             }
 
             App app = new App();
             app.InitializeComponent();
             app.Run();
 
-            return 0;
+            return BuildConstant.ReturnCodeOk;
         }
     }
 }
