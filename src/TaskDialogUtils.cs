@@ -18,12 +18,12 @@ public class TaskDialogUtils {
 	/// The result switches compare TaskDialogResult.Button against these values, which match the
 	/// Win32 IDOK, IDCANCEL, IDRETRY, IDYES, IDNO and IDCLOSE values.
 	/// </summary>
-	private const int ResultOk = 1;
-	private const int ResultCancel = 2;
-	private const int ResultRetry = 4;
-	private const int ResultYes = 6;
-	private const int ResultNo = 7;
-	private const int ResultClose = 8;
+	private const int ResultOk = TaskDialogResult.OK;
+	private const int ResultCancel = TaskDialogResult.Cancel;
+	private const int ResultRetry = TaskDialogResult.Retry;
+	private const int ResultYes = TaskDialogResult.Yes;
+	private const int ResultNo = TaskDialogResult.No;
+	private const int ResultClose = TaskDialogResult.Close;
 
 	private static readonly Dictionary<string, TaskDialogUtils> _taskDialogs = new Dictionary<string, TaskDialogUtils>();
 
@@ -40,7 +40,7 @@ public class TaskDialogUtils {
 	/// Initialize leaves it unchanged.
 	/// </summary>
 	public static TaskDialogUtils AskUpdateTaskDialog =>
-		GetTaskDialog("AskUpdate").Initialize("#Message_Question_Update_Instruction", "#Message_Question_Update_Content", TaskDialogCommonButtonFlags.Yes | TaskDialogCommonButtonFlags.No, TaskDialog.IconInformation);
+		GetTaskDialog(BuildConstant.TaskDialogSpecifyNameAskUpdate).Initialize("#Message_Question_Update_Instruction", "#Message_Question_Update_Content", TaskDialogCommonButtonFlags.Yes | TaskDialogCommonButtonFlags.No, TaskDialog.IconInformation);
 
 	public static TaskDialogUtils GetTaskDialog(string? name = null) {
 		// A null name gives a fresh instance that is not cached, and Freeze has no effect on it.
@@ -107,10 +107,10 @@ public class TaskDialogUtils {
 
 	private TaskDialogUtils(string name) {
 		Name = name;
-		_taskDialog = new TaskDialog { Title = Localize("Moonlight Sculptor") };
+		_taskDialog = new TaskDialog { Title = Localize(BuildConstant.TaskDialogTitle) };
 	}
 
-	private static string Localize(string key) => TableBase<LocalizationTable, string, List<Locale>>.Instance.Get(key);
+	private static string Localize(string key) => LocalizationTable.Instance.Get(key);
 
 	private void ThrowIfFrozen() {
 		if(_isFreeze)

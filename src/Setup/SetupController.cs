@@ -356,8 +356,8 @@ namespace Launcher.Setup {
         }
 
         private async Task StoreClientInstallInfoAsync() {
-            _uninstallInfo.DisplayName = TableBase<LocalizationTable, string, List<Locale>>.Instance.Get("Moonlight Sculptor");
-            _uninstallInfo.Publisher = TableBase<LocalizationTable, string, List<Locale>>.Instance.Get("Publisher");
+            _uninstallInfo.DisplayName = LocalizationTable.Instance.Get("Moonlight Sculptor");
+            _uninstallInfo.Publisher = LocalizationTable.Instance.Get("Publisher");
 
             _uninstallInfo.DisplayVersion = ManifestClient.Manifest.Windows.VersionString;
             _uninstallInfo.DisplayIcon = Path.Combine(SetupLocation, "Moonlight.exe");
