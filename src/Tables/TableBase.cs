@@ -8,18 +8,18 @@ using System.Text;
 
 namespace Launcher.Tables
 {
-    public abstract class TableBase<T1, TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
+    public abstract class TableBase<TTable, TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
         where TKey : notnull
     {
         private static readonly string[] Separators = { "\r\n", "\n" };
-        private static T1? _instance;
+        private static TTable? _instance;
 
-        public static T1 Instance
+        public static TTable Instance
         {
             get
             {
                 // Built on first access through the public parameterless constructor.
-                _instance ??= Activator.CreateInstance<T1>();
+                _instance ??= Activator.CreateInstance<TTable>();
 
                 return _instance;
             }
