@@ -8,15 +8,15 @@ namespace Launcher.Setup
 {
     public sealed class SetupCommunicatorClient : IDisposable
     {
-        private readonly Stream _stream;
+        private readonly NamedPipeClientStream _stream;
 
-        public bool IsReady => ((NamedPipeClientStream)_stream).IsConnected;
+        public bool IsReady => _stream.IsConnected;
 
         public SetupCommunicatorClient()
         {
             // Connect with no timeout blocks until a server listens on the same pipe name.
             _stream = new NamedPipeClientStream(".", InstanceUtils.SetupInstanceName);
-            ((NamedPipeClientStream)_stream).Connect();
+            _stream.Connect();
         }
 
         public void Dispose()

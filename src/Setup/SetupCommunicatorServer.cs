@@ -15,10 +15,10 @@ namespace Launcher.Setup
     /// </summary>
     public sealed class SetupCommunicatorServer : IDisposable
     {
-        private readonly Stream _stream;
+        private readonly NamedPipeServerStream _stream;
         private readonly BinaryReader _reader;
 
-        public bool IsReady => ((NamedPipeServerStream)_stream).IsConnected;
+        public bool IsReady => _stream.IsConnected;
 
         public SetupCommunicatorServer()
         {
@@ -86,7 +86,7 @@ namespace Launcher.Setup
         {
             // Completes once the client's Connect succeeds. Reads before that have no peer to read
             // from.
-            await ((NamedPipeServerStream)_stream).WaitForConnectionAsync();
+            await _stream.WaitForConnectionAsync();
         }
     }
 }
