@@ -26,8 +26,8 @@ public class UninstallView
         // manifest and setup refresh round trip.
         if (SetupController.Instance.SetupStatus == SetupStatus.Unknown)
         {
-            // Manifest refresh runs before the setup refresh, which is presumably what lets setup
-            // status resolve.
+            // The manifest comes first, since the setup refresh compares the installed version with
+            // it.
             await ManifestClient.RefreshAsync();
             await SetupController.Instance.RefreshAsync();
         }
@@ -139,9 +139,9 @@ public class UninstallView
             }
 
             Utils.ProcessUtils.KillProcesses(moonlightProcesses, Utils.ProcessUtils.MoonlightSculptorProcessNames, Utils.ProcessUtils.MoonlightSculptorProcessSelector);
-            // The same list is reused for loader processes, so the wait below covers the loader
-            // too, whether or not GetProcesses clears the list before adding.
-            Utils.ProcessUtils.GetProcesses(moonlightProcesses, Utils.ProcessUtils.LoaderProcessName, Utils.ProcessUtils.LoaderProcessSelector);
+            // KillProcesses leaves the list empty, and it is refilled with the loader processes for
+            // the wait below.
+            Utils.ProcessUtils.GetProcesses(moonlightProcesses, Utils.ProcessUtils.LoaderProcessNames, Utils.ProcessUtils.LoaderProcessSelector);
 
             // Files of running processes may still be locked, so removal starts only once every
             // collected process has exited; there is no timeout.

@@ -14,7 +14,7 @@ public class Screen
   /// Sentinel handle used when GetSystemMetrics reports no monitor count; it is never passed to
   /// MonitorFromWindow.
   /// </summary>
-  private const nint PrimaryMonitor = -1163005939;
+  private const nint PrimaryMonitor = unchecked((int)0xBAADF00D);
   private const int MonitorDefaultToPrimary = 1;
 
   private readonly nint _monitorHandle;

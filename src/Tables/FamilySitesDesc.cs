@@ -28,9 +28,9 @@ namespace Launcher.Tables
                 if (IsoLanguageCode.Length == 0)
                     return Visibility.Visible;
 
-                var countryCode = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+                var languageCode = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 
-                return IsoLanguageCode.Any(code => code.Equals(countryCode, StringComparison.OrdinalIgnoreCase)) ? Visibility.Visible : Visibility.Collapsed;
+                return IsoLanguageCode.Any(code => code.Equals(languageCode, StringComparison.OrdinalIgnoreCase)) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
     }

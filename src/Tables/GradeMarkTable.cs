@@ -36,10 +36,8 @@ namespace Launcher.Tables
         {
             get
             {
-                var clientStatus = PublisherClient.Status;
-                
                 // Checked each time the sequence is enumerated.
-                if (clientStatus == ClientInitializeStatus.NotInitialized) yield break;
+                if (PublisherClient.Status == ClientInitializeStatus.NotInitialized) yield break;
                 
                 var countryCode = PublisherClient.GeoCountryCode.ToLower();
 

@@ -208,15 +208,15 @@ public static class Condition {
 		// trailing binary operator, as in "a+", finds only one operand, and Pop throws
 		// InvalidOperationException.
 		while(operators.Count > 0) {
-			var operandNode1 = operands.Pop();
-			var tokenOper = operators.Pop();
+			var operandNode = operands.Pop();
+			var operatorToken = operators.Pop();
 
-			if(tokenOper.TokenType == TokenType.Plus) {
-				operands.Push(new AndConditionNode(operands.Pop(), operandNode1));
-			} else if(tokenOper.TokenType == TokenType.Comma) {
-				operands.Push(new OrConditionNode(operands.Pop(), operandNode1));
-			} else if(tokenOper.TokenType == TokenType.Exclamation) {
-				operands.Push(new NotConditionNode(operandNode1));
+			if(operatorToken.TokenType == TokenType.Plus) {
+				operands.Push(new AndConditionNode(operands.Pop(), operandNode));
+			} else if(operatorToken.TokenType == TokenType.Comma) {
+				operands.Push(new OrConditionNode(operands.Pop(), operandNode));
+			} else if(operatorToken.TokenType == TokenType.Exclamation) {
+				operands.Push(new NotConditionNode(operandNode));
 			}
 		}
 

@@ -26,7 +26,7 @@ namespace Launcher.Utils
 			}
 		}
 
-		public static string[] LoaderProcessName
+		public static string[] LoaderProcessNames
 		{
 			get
 			{
@@ -40,7 +40,7 @@ namespace Launcher.Utils
 		/// </summary>
 		public static bool MoonlightSculptorProcessSelector(Process process)
 		{
-			var moonlightSculptorBinaryPath = Directory.EnumerateFiles(SetupController.Instance.SetupLocation, "*.exe", SearchOption.AllDirectories)
+			var moonlightSculptorBinaryPaths = Directory.EnumerateFiles(SetupController.Instance.SetupLocation, "*.exe", SearchOption.AllDirectories)
 				.Concat(Directory.EnumerateFiles(SetupController.Instance.SetupLocation, "*.dll", SearchOption.AllDirectories))
 				.Select(Path.GetFullPath)
 				.ToArray();
@@ -51,7 +51,7 @@ namespace Launcher.Utils
 			var processModuleName = Path.GetFullPath(GetProcessFileName(process));
 
 			// && binds tighter than ||, so the process-id check applies only to the launcher path.
-			if (moonlightSculptorBinaryPath.Any(clientBinaryPath => clientBinaryPath.Equals(processModuleName, StringComparison.OrdinalIgnoreCase)) ||
+			if (moonlightSculptorBinaryPaths.Any(clientBinaryPath => clientBinaryPath.Equals(processModuleName, StringComparison.OrdinalIgnoreCase)) ||
 			    launcherExePath.Equals(processModuleName, StringComparison.OrdinalIgnoreCase) && process.Id != Environment.ProcessId)
 			{
 				Q5Log.WriteFormat(LogType.Info, "Found Process: {0}({1})", process.ProcessName, process.Id);
@@ -97,14 +97,14 @@ namespace Launcher.Utils
 		/// Clears the buffer first, disposing what it held. Any exception from the selector, such as
 		/// access denied or an exited process, silently skips that process.
 		/// </summary>
-		public static void GetProcesses(ICollection<Process> processesBuffer, string[] processName, Func<Process, bool> selector)
+		public static void GetProcesses(ICollection<Process> processesBuffer, string[] processNames, Func<Process, bool> selector)
 		{
 			Q5Log.Write(LogType.Info, "Getting DarkGamer PC Client and Launcher Process list.");
 			foreach (var process in processesBuffer)
 				process.Dispose();
 			processesBuffer.Clear();
 
-			foreach (var process in processName.Select(Process.GetProcessesByName).SelectMany(p => p))
+			foreach (var process in processNames.Select(Process.GetProcessesByName).SelectMany(p => p))
 			{
 				try
 				{
@@ -122,7 +122,7 @@ namespace Launcher.Utils
 		/// Repeats until a fresh scan finds nothing, so matching processes that start meanwhile are
 		/// also ended. Kill(true) ends the whole process tree.
 		/// </summary>
-		public static void KillProcesses(ICollection<Process> processes, string[] processName, Func<Process, bool> selector)
+		public static void KillProcesses(ICollection<Process> processes, string[] processNames, Func<Process, bool> selector)
 		{
 			while (processes.Count > 0)
 			{
@@ -169,7 +169,7 @@ namespace Launcher.Utils
 				}
 
 				// Refills the same collection, and an empty result ends the outer loop.
-				GetProcesses(processes, processName, selector);
+				GetProcesses(processes, processNames, selector);
 			}
 		}
 

@@ -40,9 +40,9 @@ namespace Launcher.Utils
 			if (rkDeviceUniqueIdentifier == null)
 				return String.Empty;
 			
-			string? machineRowSid = rkDeviceUniqueIdentifier.GetValue("MachineId")?.ToString();
+			string? rawMachineId = rkDeviceUniqueIdentifier.GetValue("MachineId")?.ToString();
 			// Drops the first and last characters of the stored MachineId.
-			return machineRowSid?.Substring(1, machineRowSid.Length - 2) ?? String.Empty;
+			return rawMachineId?.Substring(1, rawMachineId.Length - 2) ?? String.Empty;
 		}
 	}
 }
